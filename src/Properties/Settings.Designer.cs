@@ -12,5 +12,23 @@ namespace DescargaCFDI.Properties {
                 return defaultInstance;
             }
         }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("https://cfdiau.sat.gob.mx/nidp/app/login?id=4&sid=1&option=credential&sid=1")]
+        public string UrlLogin {
+            get {
+                return ((string)(this["UrlLogin"]));
+            }
+        }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("https://portalcfdi.facturaelectronica.sat.gob.mx/")]
+        public string UrlPortalCfdi {
+            get {
+                return ((string)(this["UrlPortalCfdi"]));
+            }
+        }
     }
 }

@@ -10,7 +10,7 @@ namespace DescargaCFDI.Paginas.Login
     public class LoginPagina
     {
         private readonly IWebDriver _driver;
-        private const string PageUri = "https://cfdiau.sat.gob.mx/nidp/app/login?id=4&sid=1&option=credential&sid=1";
+        private static readonly string PageUri = Properties.Settings.Default.UrlLogin;
 
         [FindsBy(How=How.Name, Using="Ecom_User_ID")] private IWebElement _userName;
         [FindsBy(How=How.Name, Using="Ecom_Password")] private IWebElement _password;

@@ -15,7 +15,7 @@ namespace DescargaCFDI.Paginas.PortalCfdi
             PageFactory.InitElements(_driver, this);
         }
 
-        public const string PageUri = @"https://portalcfdi.facturaelectronica.sat.gob.mx/";
+        public static readonly string PageUri = Properties.Settings.Default.UrlPortalCfdi;
 
         [FindsBy(How = How.Id, Using = "ctl00_MainContent_RdoTipoBusquedaEmisor")]
         private IWebElement _emitidas;

@@ -138,7 +138,7 @@ namespace DescargaCFDI.Paginas.PortalCfdi
                 {
                     Icon = rows[i].FindElement(By.Id("BtnDescarga"));
                     string link = Icon.GetAttribute("onclick");
-                    _driver.Navigate().GoToUrl("https://portalcfdi.facturaelectronica.sat.gob.mx/" + link.Substring(19, link.Length - 37));
+                    _driver.Navigate().GoToUrl(Properties.Settings.Default.UrlPortalCfdi + link.Substring(19, link.Length - 37));
                     System.Threading.Thread.Sleep(1500);
                 }
 

@@ -273,7 +273,7 @@ namespace DescargaCFDI.Paginas.PortalCfdi
 
                     log.AgregaLog("Descargando:" + FolioFiscalArchivo + ".xml", true);
 
-                    _driver.Navigate().GoToUrl("https://portalcfdi.facturaelectronica.sat.gob.mx/" + link.Substring(19, link.Length - 37));
+                    _driver.Navigate().GoToUrl(Properties.Settings.Default.UrlPortalCfdi + link.Substring(19, link.Length - 37));
                     System.Threading.Thread.Sleep(1500);
                 }
                 else
