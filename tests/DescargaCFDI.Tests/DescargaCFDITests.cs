@@ -129,4 +129,12 @@ public class DescargaCFDITests : IClassFixture<Portal>
         Assert.DoesNotContain("ERROR", log);
         Assert.Empty(Archivos(descargas));
     }
+
+    [Fact]
+    public void EmitidasDescargaTodasLasDelRango()
+    {
+        string descargas = Portal.Carpeta();
+        Ejecutar(Config("emitidas", "01/03/2024", "02/03/2024", descargas));
+        Assert.Equal(_portal.Emitidas.Select(uuid => uuid + ".xml").Order(), Archivos(descargas));
+    }
 }

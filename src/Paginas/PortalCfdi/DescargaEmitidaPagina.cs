@@ -105,7 +105,7 @@ namespace DescargaCFDI.Paginas.PortalCfdi
                 IList<IWebElement> paginas = paginasElement.FindElements(By.TagName("li"));
                 if (paginas.Count > 0)
                 {
-                    for (int i = 2; i < paginas.Count - 1; i++)
+                    for (int i = 2; i < paginas.Count; i++)
                     {
                         tableElement = _driver.FindElement(By.Id("ctl00_MainContent_tblResult"));
                         DescargaPagina(tableElement, i - 2);
