@@ -137,4 +137,14 @@ public class DescargaCFDITests : IClassFixture<Portal>
         Ejecutar(Config("emitidas", "01/03/2024", "02/03/2024", descargas));
         Assert.Equal(_portal.Emitidas.Select(uuid => uuid + ".xml").Order(), Archivos(descargas));
     }
+
+    [Fact]
+    public void RecibidasDescargaCadaDiaSusXmlYPdf()
+    {
+        string descargas = Portal.Carpeta();
+        string log = Log(Ejecutar(Config("recibidas", "01/03/2024", "02/03/2024", descargas)));
+        var esperados = _portal.Recibidas.Select(uuid => uuid + ".xml").Append(_portal.Pdf + ".pdf").Order().ToArray();
+        Assert.Equal(esperados, Archivos(descargas));
+        Assert.All(esperados, archivo => Assert.Contains("Descargando:" + archivo, log));
+    }
 }

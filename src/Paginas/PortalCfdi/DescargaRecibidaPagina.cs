@@ -261,7 +261,7 @@ namespace DescargaCFDI.Paginas.PortalCfdi
             {
                 
                 existeBtnDescarga = rows[i].FindElements(By.Id("BtnDescarga")).Count > 0;
-                existePdf = rows[i].FindElements(By.Id("")).Count > 0;
+                existePdf = rows[i].FindElements(By.Id("BtnRI")).Count > 0;
 
                 FolioFiscalArchivo = rows[i].FindElements(By.TagName("td"))[1].Text ;
 
@@ -283,7 +283,7 @@ namespace DescargaCFDI.Paginas.PortalCfdi
 
                 if (existePdf)
                 {
-                    Pdf = rows[i].FindElement(By.Id(""));
+                    Pdf = rows[i].FindElement(By.Id("BtnRI"));
                     if (Pdf != null)
                     {
                         log.AgregaLog("Descargando:" + FolioFiscalArchivo + ".pdf", true);
