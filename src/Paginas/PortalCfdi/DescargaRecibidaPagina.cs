@@ -25,7 +25,7 @@ namespace DescargaCFDI.Paginas.PortalCfdi
 
         #region Elements
 
-        [FindsBy(How = How.Id, Using = "ctl00_MainContent_RdoFolioFiscal")]
+        [FindsBy(How = How.Id, Using = "ctl00_MainContent_TxtUUID")]
         private IWebElement _folioFiscal;
 
         [FindsBy(How = How.Id, Using = "ctl00_MainContent_RdoFolioFiscal")]
