@@ -2,7 +2,6 @@ using DescargaCFDI.Paginas.Login;
 using DescargaCFDI.Paginas.PortalCfdi;
 using Solmemex;
 using System;
-using System.Text;
 using System.IO;
 using System.Threading;
 using System.Globalization;
@@ -26,7 +25,6 @@ namespace DescargaCFDI
         private void Form1_Load(object sender, EventArgs e)
         {
 
-            Encoding iso = Encoding.GetEncoding("ISO-8859-1");
             CultureInfo es = new CultureInfo("es-MX");
             Thread.CurrentThread.CurrentUICulture = es;
             Thread.CurrentThread.CurrentCulture = es;
@@ -66,8 +64,7 @@ namespace DescargaCFDI
             configuracion = File.ReadAllLines(param[1]);
 
 
-            int t = configuracion.Length;
-            if (t < 7)
+            if (configuracion.Length < 7)
             {
                 String mensajeError = "El archivo de configuración no tiene todos los parámetros";
                 AgregaError(mensajeError);
@@ -153,9 +150,6 @@ namespace DescargaCFDI
                         consulta.SeleccionarEmitidas();
 
                         DescargaEmitidaPagina descargaEmitida = consulta.ContinuarEmitida();
-                        TimeSpan ts = fechaFin - fechaInicio;
-                        
-                        int differenceInDays = ts.Days;
                         
                         log.AgregaLog("Consultar ", true);
 
@@ -179,9 +173,7 @@ namespace DescargaCFDI
 
                             consulta.SeleccionarRecibidas();
                             DescargaRecibidaPagina descargaRecibida = consulta.Continuar();
-                            TimeSpan ts = fechaFin - fechaInicio;
-
-                            int differenceInDays = ts.Days;
+                            int differenceInDays = (fechaFin - fechaInicio).Days;
 
                             log.AgregaLog("Consultar ", true);
 
