@@ -249,9 +249,7 @@ namespace DescargaCFDI.Paginas.PortalCfdi
 
         private void DescargaPagina(IWebElement tableElement, int numPagina)
         {
-            IList<IWebElement> rows = new List<IWebElement>();
-
-            rows = tableElement.FindElements(By.TagName("tr"));
+            IList<IWebElement> rows = tableElement.FindElements(By.TagName("tr"));
             IWebElement Icon;
             IWebElement Pdf;
             bool existeBtnDescarga;
